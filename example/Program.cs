@@ -2,6 +2,7 @@
 // then reads one command a line from standard input (see README.md); frames are 0.05 s.
 using System;
 using System.Globalization;
+using System.Linq;
 using UnityEngine;
 using Velvovex;
 
@@ -80,6 +81,15 @@ while ((line = Console.ReadLine()) != null)
                 + " enabled " + banner.Value.isEnabled + " pivot " + banner.Value.ban_Pivot
                 + " offset " + banner.Value.ban_Xoffset + "," + banner.Value.ban_Yoffset);
             break;
+        case "generate": AdServer.GeneratePackedFile(plugins.ServerAddress, plugins.ApplicationCode); break;
+        case "actual":
+            AdServer.GetActualParameters(plugins.ServerAddress, plugins.ApplicationCode, out var actualApp, out var screenAds, out var bannerAds);
+            Console.WriteLine(!actualApp.HasValue ? "actual: none" : "actual app '" + actualApp.Value.AppName
+                + "' screen ads" + string.Concat(screenAds.Select(ad => " " + ad.scrAd_Custom_name + "#" + ad.ID))
+                + " banner ads" + string.Concat(bannerAds.Select(ad => " " + ad.ban_Custom_name + "#" + ad.ID)));
+            break;
+        case "register-interstitial": AdServer.RegistareInterstitialOnServer(arg, plugins.ServerAddress, plugins.ApplicationCode); break;
+        case "register-banner": AdServer.RegistareBannerOnServer(arg, plugins.ServerAddress, plugins.ApplicationCode); break;
         default: Console.WriteLine("unknown command " + words[0]); break;
     }
     ShowZombieState();

@@ -98,7 +98,7 @@ namespace UnityEngine
 
         public static float value
         {
-            get { return (float)random.NextDouble(); }
+            get { return random.NextSingle(); }
         }
     }
 

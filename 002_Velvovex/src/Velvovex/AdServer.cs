@@ -558,6 +558,14 @@ namespace Velvovex
             app = null;
             screenAds = null;
             bannerAds = null;
+            string content = LoadCheckedPropertiesFromServer(address, appcode);
+            if (content == null)
+                return;
+            ParseProperties(content);
+            app = AppProperties;
+            screenAds = ScreenAdsProperties;
+            bannerAds = BannersProperties;
+            ClearTemp();
         }
         #endregion
         #endregion
@@ -955,6 +963,23 @@ namespace Velvovex
             return string.Format("{0}/admin/?page=appmanager&app={1}", address, appcode);
         }
 
+        /// <summary>
+        /// The editor's synchronous load: the server's reply for the app, or null when it fails the
+        /// tag check or does not come.
+        /// </summary>
+        static string LoadCheckedPropertiesFromServer(string address, int appCode)
+        {
+            string url = GetAPIURLForApplication(address, appCode, false);
+            WWW www = new WWW(url);
+            while (!www.isDone) { }
+            if (!string.IsNullOrEmpty(www.error))
+            {
+                LogError("Error receive data: " + www.error);
+                return null;
+            }
+            return ParseReceivedPropertiesWithoutErrors(www.text, url) ? www.text : null;
+        }
+
         static bool ParseReceivedPropertiesWithoutErrors(string receive, string url)
         {
             Hashtable json = receive.hashtableFromJson();
@@ -1034,6 +1059,12 @@ namespace Velvovex
         #region LocalData
         internal static void GeneratePackedFile(string address, int appCode)
         {
+            string content = LoadCheckedPropertiesFromServer(address, appCode);
+            if (content == null)
+                return;
+            if (!Directory.Exists(PACKED_FILE_DIRECTORY)) Directory.CreateDirectory(PACKED_FILE_DIRECTORY);
+            File.WriteAllText(PACKED_FILE_PATH, content);
+            LogInfo("Packed file generated: " + PACKED_FILE_PATH);
         }
         #endregion
 
@@ -1221,6 +1252,20 @@ namespace Velvovex
         #region DirectPost
         static void RegistarteOnServer(string address, int appcode, Func<AdServerProperty?> getProp, Func<string> getJson, Func<bool, int> getActionCode)
         {
+            string content = LoadCheckedPropertiesFromServer(address, appcode);
+            if (content == null)
+                return;
+            ParseProperties(content);
+            // getProp runs first: getJson reads the entry that it found.
+            bool isUpdate = getProp().HasValue;
+            string url = string.Format("{0}/service.php?m={1}&app={2}", address, getActionCode(isUpdate), appcode);
+            WWW www = new WWW(url, System.Text.Encoding.UTF8.GetBytes(getJson()));
+            while (!www.isDone) { }
+            ClearTemp();
+            if (!string.IsNullOrEmpty(www.error))
+                LogError("Error send data: " + www.error);
+            else if (www.text.hashtableFromJson().ContainsKey(RECEIVE_TAG_ERROR))
+                LogError("Error send data: " + www.text.hashtableFromJson()[RECEIVE_TAG_ERROR]);
         }
 
         internal static void RegistareInterstitialOnServer(string InterstitialCode, string address, int appcode)

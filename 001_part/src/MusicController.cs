@@ -6,9 +6,10 @@ public class MusicController : MonoBehaviour
 
     public AudioClip[] effects;
 
-	void Awake () {
+    void Awake()
+    {
         Instance = this;
-	}
+    }
 
     /// <summary>
     /// Plays the effect of that name looped on this object's AudioSource.

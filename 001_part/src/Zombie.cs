@@ -13,16 +13,18 @@ public class Zombie : MonoBehaviour
     internal BasicState state;
     private int stateId;
 
-	void Start () {
+    void Start()
+    {
         SetState(0);
-	}
-	
-	void Update () {
+    }
+
+    void Update()
+    {
         currentBaseState = animator.GetCurrentAnimatorStateInfo(0);
         int nextId = state.Update();
         if (nextId != stateId)
             SetState(nextId);
-	}
+    }
 
     /// <summary>
     /// Called by the scene's buttons.

@@ -1262,10 +1262,11 @@ namespace Velvovex
             WWW www = new WWW(url, System.Text.Encoding.UTF8.GetBytes(getJson()));
             while (!www.isDone) { }
             ClearTemp();
+            Hashtable reply = www.text.hashtableFromJson();
             if (!string.IsNullOrEmpty(www.error))
                 LogError("Error send data: " + www.error);
-            else if (www.text.hashtableFromJson().ContainsKey(RECEIVE_TAG_ERROR))
-                LogError("Error send data: " + www.text.hashtableFromJson()[RECEIVE_TAG_ERROR]);
+            else if (reply.ContainsKey(RECEIVE_TAG_ERROR))
+                LogError("Error send data: " + reply[RECEIVE_TAG_ERROR]);
         }
 
         internal static void RegistareInterstitialOnServer(string InterstitialCode, string address, int appcode)

@@ -17,7 +17,8 @@ var zombieObject = new GameObject("Zombie");
 zombieObject.AddComponent<Animation>();
 var zombie = zombieObject.AddComponent<Zombie>();
 zombie.animator = zombieObject.AddComponent<Animator>();
-zombie.model = zombieObject;
+zombie.model = new GameObject("Model");
+zombie.model.AddComponent<Animation>();
 zombie.Tools = new[] { new GameObject("Coin") };
 
 var music = new GameObject("Music");

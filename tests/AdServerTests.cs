@@ -127,8 +127,9 @@ public class AdServerTests : IDisposable
     [Fact]
     public void BackOpensMoreAppsOnceWhenOnline()
     {
-        var output = Run("wait 0.2", "offline", "back", "online", "back", "back");
-        Example.InOrder(output, "back: may close True", "Chartboost: more apps shown", "back: may close False", "back: may close True");
+        var output = Run("wait 0.2", "offline", "back", "online", "back", "back", "show bonus");
+        Example.InOrder(output, "back: may close True", "Chartboost: more apps shown", "back: may close False", "back: may close True",
+            "show bonus: True");
         Assert.Equal(1, Example.Count(output, "more apps shown"));
     }
 
@@ -144,7 +145,7 @@ public class AdServerTests : IDisposable
     public void GeneratedPackedFileServesAnOfflineFirstRun()
     {
         Run("generate");
-        Assert.Equal(File.ReadAllText(DataFile), File.ReadAllText(Path.Combine(folder, "Assets/Resources/AdServer/DefaultProps")));
+        Assert.Equal(File.ReadAllText(DataFile), File.ReadAllText(Path.Combine(folder, "Assets/Resources/AdServer/DefaultProps.bytes")));
         Directory.Delete(Path.Combine(folder, "persistent"), true);
 
         var offline = Run("offline", "wait 0.2", "app");

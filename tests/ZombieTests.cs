@@ -31,8 +31,8 @@ public class ZombieTests
     public void DancesStopTheMusicThenPlayTheirClip()
     {
         var output = Run("state 3", "state 4", "state 5");
-        Example.InOrder(output, "Music: stops", "Zombie: play arni", "Music: stops", "Zombie: play banana",
-            "Music: stops", "Zombie: play dance", "state StateDance");
+        Example.InOrder(output, "Music: stops", "Model: play arni", "Music: stops", "Model: play banana",
+            "Music: stops", "Model: play dance", "state StateDance");
     }
 
     [Fact]
@@ -40,7 +40,7 @@ public class ZombieTests
     {
         var output = Run("state 7", "state 8", "state 10", "state 11");
         Example.InOrder(output, "Zombie: play Harlem", "state StateHarlem", "Zombie: crossfade Itchi", "state StateItch",
-            "Zombie: crossfade slapLeft", "state StateSlapLeft", "Zombie: crossfade slapRight", "state StateSlapRight");
+            "Model: crossfade slapLeft", "state StateSlapLeft", "Model: crossfade slapRight", "state StateSlapRight");
         Assert.DoesNotContain("Music", output);
     }
 
@@ -48,8 +48,8 @@ public class ZombieTests
     public void FlagLoopsUntilATapThenEndsAndIdles()
     {
         var output = Run("state 6", "wait 0.5", "tap", "wait 1", "wait 3", "tap", "wait 1.2");
-        Example.InOrder(output, "Music: plays flagDance (loop)", "Zombie: play flag_start", "state StateFlag",
-            "Zombie: crossfade flag_loop", "Music: stops", "Zombie: crossfade flag_end", "state BasicState");
+        Example.InOrder(output, "Music: plays flagDance (loop)", "Model: play flag_start", "state StateFlag",
+            "Model: crossfade flag_loop", "Music: stops", "Model: crossfade flag_end", "state BasicState");
         Assert.Equal(1, Example.Count(output, "Music: stops"));
     }
 
@@ -57,7 +57,7 @@ public class ZombieTests
     public void MoneyCopiesTheFirstToolOnEachAction()
     {
         var output = Run("action before", "state 9", "action a", "action b");
-        Example.InOrder(output, "Zombie: crossfade Money", "state StateMoney", "instantiated Coin(Clone)");
+        Example.InOrder(output, "Model: crossfade Money", "state StateMoney", "instantiated Coin(Clone)");
         Assert.Equal(2, Example.Count(output, "instantiated Coin(Clone)"));
     }
 }

@@ -29,9 +29,9 @@ public class StateFlag : BasicState
         {
             case EPhases.PHASE_IN:
                 // Intro finished; switch to the looping clip.
-                if (!target.animation.isPlaying)
+                if (!target.model.animation.isPlaying)
                 {
-                    target.animation.CrossFade("flag_loop");
+                    target.model.animation.CrossFade("flag_loop");
                     Phase = EPhases.PHASE_LOOP;
                 }
                 break;
@@ -40,13 +40,13 @@ public class StateFlag : BasicState
                 if (Input.GetMouseButtonDown(0))
                 {
                     MusicController.Instance.StopPlaying();
-                    target.animation.CrossFade("flag_end");
+                    target.model.animation.CrossFade("flag_end");
                     Phase = EPhases.PHASE_OUT;
                 }
                 break;
             case EPhases.PHASE_OUT:
                 // State 0 is returned only after the outro clip stops playing.
-                if (!target.animation.isPlaying)
+                if (!target.model.animation.isPlaying)
                     return 0;
                 break;
         }

@@ -1,5 +1,5 @@
 // Stand-ins for the ad network SDK wrappers (Chartboost and AdBuddiz, AppSponsor, AdMob, MoPub).
-// No ads are served: an interstitial prints one line and reports at once that it was shown and closed.
+// No ads are served: an interstitial or more-apps screen prints one line and reports at once that it was shown and closed.
 using System;
 
 public static class AdBuddizChartboostInterstitialDummy
@@ -11,7 +11,7 @@ public static class AdBuddizChartboostInterstitialDummy
     {
         public static void OpenInterstitial(Action<bool> onClosed) { AdNetwork.Show("Chartboost", onClosed); }
         public static bool CanCloseMoreApps() { return false; }
-        public static void OpenMoreApps() { Console.WriteLine("Chartboost: more apps shown"); }
+        public static void OpenMoreApps(Action onClosed) { Console.WriteLine("Chartboost: more apps shown"); onClosed(); }
         public static void Stop() { Console.WriteLine("Chartboost: stopped"); }
     }
 

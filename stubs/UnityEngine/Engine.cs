@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's static services (Application, Time, Input, Debug, Random, WWW)
+// Stand-in for the Unity engine's static services (Application, Time, Input, Debug, Random, Resources, WWW)
 // and its frame loop, which the example host drives with RunFrame and Quit.
 using System;
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
-    public enum RuntimePlatform { Android, WindowsEditor }
+    public enum RuntimePlatform { Android, IPhonePlayer, WindowsEditor }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
@@ -99,6 +99,17 @@ namespace UnityEngine
         public static float value
         {
             get { return random.NextSingle(); }
+        }
+    }
+
+    /// <summary>The resources a build packs: the files under Assets/Resources in the current folder, read as text assets.</summary>
+    public static class Resources
+    {
+        public static T Load<T>(string path) where T : Object
+        {
+            var directory = Path.GetDirectoryName(Path.Combine("Assets", "Resources", path));
+            var file = Directory.Exists(directory) ? Directory.GetFiles(directory, Path.GetFileName(path) + ".*").FirstOrDefault() : null;
+            return file == null ? null : new TextAsset(File.ReadAllText(file)) as T;
         }
     }
 

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's scene objects: Object, GameObject, Component, MonoBehaviour and
-// coroutines. Only the members that the game's scripts and the example host call.
+// Stand-in for the Unity engine's scene objects: Object, GameObject, Component, MonoBehaviour,
+// TextAsset and coroutines. Only the members that the game's scripts and the example host call.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -117,6 +117,13 @@ namespace UnityEngine
             if (!coroutine.isDone) Application.coroutines.Add(coroutine);
             return coroutine;
         }
+    }
+
+    public class TextAsset : Object
+    {
+        public TextAsset(string text) { this.text = text; }
+
+        public string text { get; private set; }
     }
 
     public class WaitForSeconds

@@ -581,7 +581,7 @@ namespace Velvovex
         public static void ExecuteHotLink()
         {
             if (isInited)
-                Application.OpenURL(AppProperties.AppAndroidHotLink);
+                Application.OpenURL(Application.platform == RuntimePlatform.IPhonePlayer ? AppProperties.AppiOSHotLink : AppProperties.AppAndroidHotLink);
         }
 
         /// <summary>
@@ -871,7 +871,7 @@ namespace Velvovex
                 if (!AdBuddizChartboostInterstitialDummy.ChartBoostHelper.CanCloseMoreApps() && !onCloseInterstitialOpened) // если Chartboost вернул что нельзя закрывать и еще не показывали рекламу на данной сессии
                 {
                     isMoreAppsOpened = true;
-                    AdBuddizChartboostInterstitialDummy.ChartBoostHelper.OpenMoreApps();
+                    AdBuddizChartboostInterstitialDummy.ChartBoostHelper.OpenMoreApps(() => isMoreAppsOpened = false);
                     onCloseInterstitialOpened = true;
                     return false;
                 }
@@ -1069,7 +1069,8 @@ namespace Velvovex
         #endregion
 
         #region Properties and default data
-        internal const string PACKED_FILE_PATH = "Assets/Resources/AdServer/DefaultProps";
+        internal const string PACKED_FILE_PATH = "Assets/Resources/AdServer/DefaultProps.bytes";
+        internal const string PACKED_FILE_RESOURCE = "AdServer/DefaultProps";
         internal const string PACKED_FILE_DIRECTORY = "Assets/Resources/AdServer/";
 
         /// <summary>
@@ -1164,15 +1165,16 @@ namespace Velvovex
             // On first run, the packed default file is copied into place as the cache.
             if (!File.Exists(localFile))
             {
-                if (!File.Exists(PACKED_FILE_PATH))
+                var packedFile = Resources.Load<TextAsset>(PACKED_FILE_RESOURCE);
+                if (packedFile == null)
                 {
                     LogError("Can't find packed file with default server settings. Generate packed file in editor.");
                     yield break;
                 }
-                File.Copy(PACKED_FILE_PATH, localFile);
+                File.WriteAllText(localFile, packedFile.text);
             }
 
-            WWW www = new WWW("file://" + (Application.platform == RuntimePlatform.WindowsEditor ? "C:/" : string.Empty) + localFile);
+            WWW www = new WWW("file://" + (Application.platform == RuntimePlatform.WindowsEditor ? "/" : string.Empty) + localFile);
             while (!www.isDone)
             {
                 yield return null;

@@ -217,8 +217,7 @@ namespace Velvovex
 
             public AdServerBannerPivot ban_Pivot
             {
-                // The default of 4 is Center.
-                get { return (AdServerBannerPivot)GetParameter<byte>("pivot", 4); }
+                get { return (AdServerBannerPivot)GetParameter<byte>("pivot", (byte)AdServerBannerPivot.Center); }
             }
             #endregion
             #endregion
@@ -542,8 +541,8 @@ namespace Velvovex
                     // existing entry is told apart from a new one.
                     return "{" 
                         + (bannerProperty.HasValue ? "\"id\":" + bannerProperty.Value.ID.ToString() + "," : string.Empty)
-                        + "\"app\":" + appcode + ",\"name\":\"" + BannerCode + "\",\"shiftx\":0,\"shifty\":0,\"pivot\":" + 4 + ",\"enable\":1,\"dev_shiftx\":0,\"dev_shifty\":0,\"dev_pivot\":"
-                        + 4 + ",\"dev_enable\":1}"; 
+                        + "\"app\":" + appcode + ",\"name\":\"" + BannerCode + "\",\"shiftx\":0,\"shifty\":0,\"pivot\":" + (int)AdServerBannerPivot.Center + ",\"enable\":1,\"dev_shiftx\":0,\"dev_shifty\":0,\"dev_pivot\":"
+                        + (int)AdServerBannerPivot.Center + ",\"dev_enable\":1}"; 
                 },
                 (isUpdate)=> { return isUpdate ? ADMIN_API_METHOD_SAVE_BANNER_AD : ADMIN_API_METHOD_ADD_BANNER_AD; });
 		}
@@ -1037,7 +1036,7 @@ namespace Velvovex
                 return null;
             for (int i = 0; i < BannersProperties.Length; i++)
             {
-                if (BannersProperties[i].scrAd_Custom_name.Equals(adName))
+                if (BannersProperties[i].ban_Custom_name.Equals(adName))
                 {
                     return BannersProperties[i];
                 }
@@ -1143,10 +1142,9 @@ namespace Velvovex
             {
                 if (ParseReceivedPropertiesWithoutErrors(www.text, url))
                 {
-                    string content = www.text;
                     // The file is written only after the reply passes the tag check, then re-read
                     // through the same path, so memory and cache always hold the same text.
-                    File.WriteAllText(localFile, content);
+                    File.WriteAllText(localFile, www.text);
                     yield return customManager.StartCoroutine(LoadPropertesFromLocal());
                 }
                 else
